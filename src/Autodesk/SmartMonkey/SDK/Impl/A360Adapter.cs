@@ -92,9 +92,7 @@ namespace Autodesk.SmartMonkey.SDK.Impl
                     String a360Id = projectTask.Result.ExternalServices.First().Id;
                     if (!string.IsNullOrEmpty(a360Id))
                     {
-                        // Two threads missing the cache at once can both reach here; the second
-                        // Add on the same key throws and ends up returning empty.
-                        IdMapping.Add(projectId, a360Id);
+                        IdMapping[projectId] = a360Id;
                         return a360Id;
                     }
                 }
@@ -225,9 +223,7 @@ namespace Autodesk.SmartMonkey.SDK.Impl
         public bool AddActivitity(RevitDoc revitDoc, global::SmartMonkey.Common.CollaborationActionType actionType,
       global::SmartMonkey.Common.CollaborationFollowupActionType  followupActionType, string comments) 
         {
-            // The follow-up slot is always sent as None, whatever followupActionType the caller
-            // passes.
-            var actionurl = _baseUri + String.Format(AddActivityServiceUrl, revitDoc.A360ProjectId, revitDoc.ModelId, actionType, global::SmartMonkey.Common.CollaborationFollowupActionType.None, revitDoc.ModelName.EncodeQueryString());
+            var actionurl = _baseUri + String.Format(AddActivityServiceUrl, revitDoc.A360ProjectId, revitDoc.ModelId, actionType, followupActionType, revitDoc.ModelName.EncodeQueryString());
 
             try
             {
