@@ -5,6 +5,9 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Autodesk.RevitServer.Management.Client;
 using Autodesk.SmartMonkey.SDK;
 using Autodesk.SmartMonkey.SDK.Impl;
 using Autodesk.SmartMonkey.SDK.Model;
@@ -116,6 +119,24 @@ namespace SmartMonkey.SDK.Tests
             Assert.Equal(string.Empty, adapter.MapA360ProjectId(Guid.Empty));
             Assert.Equal(asked, _fixture.StandIn.Received.Count);
             Assert.Equal(string.Empty, adapter.MapA360ProjectId(Guid.NewGuid()));
+
+            // Two callers that both miss the cache: each is held in signing until the other has
+            // also passed the cache check, so both store the mapping.
+            SignRequestMethod sign = ManagementClientFactory.SignRequest;
+            using (Barrier bothAsked = new Barrier(2))
+            {
+                ManagementClientFactory.SignRequest = request => { bothAsked.SignalAndWait(TimeSpan.FromSeconds(10)); return sign(request); };
+                try
+                {
+                    Guid other = Guid.Parse("b2a1c3d4-e5f6-4a7b-8c9d-0e1f2a3b4c5d");
+                    Task<string>[] both = { Task.Run(() => adapter.MapA360ProjectId(other)), Task.Run(() => adapter.MapA360ProjectId(other)) };
+                    Assert.Equal(new[] { "a360.project.1002", "a360.project.1002" }, Task.WhenAll(both).Result);
+                }
+                finally
+                {
+                    ManagementClientFactory.SignRequest = sign;
+                }
+            }
         }
 
         [Fact]
