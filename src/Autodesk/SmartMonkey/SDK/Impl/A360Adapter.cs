@@ -2,6 +2,7 @@ using Autodesk.RevitServer.Management.Client;
 using Autodesk.RevitServer.Management.Client.ObjectModel;
 using Autodesk.SmartMonkey.SDK.Model;
 using Autodesk.SmartMonkey.Utility;
+using SmartMonkey.Common;
 using SmartMonkey.Common.Security;
 using System;
 using System.Collections.Concurrent;
@@ -208,7 +209,7 @@ namespace Autodesk.SmartMonkey.SDK.Impl
             var actionurl = _baseUri + String.Format(SetActiveModelServiceUrl, revitDoc.A360ProjectId, revitDoc.ModelId, revitDoc.ModelName.EncodeQueryString());
             try
             {
-             String returnStr =  global::SmartMonkey.Common.Security.SecureHttpClient.DoHttpRequest(new Uri(actionurl), "POST", null, _oauthProvider);
+             String returnStr =  SecureHttpClient.DoHttpRequest(new Uri(actionurl), "POST", null, _oauthProvider);
 
                  // Success means the service returned a non-empty body; only WebException is
                  // caught, so other errors reach the caller.
@@ -220,8 +221,8 @@ namespace Autodesk.SmartMonkey.SDK.Impl
             }
         }
 
-        public bool AddActivitity(RevitDoc revitDoc, global::SmartMonkey.Common.CollaborationActionType actionType,
-      global::SmartMonkey.Common.CollaborationFollowupActionType  followupActionType, string comments) 
+        public bool AddActivitity(RevitDoc revitDoc, CollaborationActionType actionType,
+      CollaborationFollowupActionType  followupActionType, string comments) 
         {
             var actionurl = _baseUri + String.Format(AddActivityServiceUrl, revitDoc.A360ProjectId, revitDoc.ModelId, actionType, followupActionType, revitDoc.ModelName.EncodeQueryString());
 
@@ -231,7 +232,7 @@ namespace Autodesk.SmartMonkey.SDK.Impl
                 string content = comments.ObjToJson();
                  
                 //comment and details are all comments here
-                String returnStr = global::SmartMonkey.Common.Security.SecureHttpClient.DoHttpRequest(new Uri(actionurl), "POST", content, _oauthProvider);
+                String returnStr = SecureHttpClient.DoHttpRequest(new Uri(actionurl), "POST", content, _oauthProvider);
 
                 return !string.IsNullOrEmpty(returnStr);
             }
