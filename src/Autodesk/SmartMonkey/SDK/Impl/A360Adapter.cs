@@ -114,13 +114,13 @@ namespace Autodesk.SmartMonkey.SDK.Impl
             IList< RevitDoc> revitDocs = new List<RevitDoc>();
 
             IModelRequest modelRequest = CreateModelRequest(projectId);
-            Task<IEnumerable<RevitModel>> projectTask = modelClient.GetAll(modelRequest);
+            Task<IEnumerable<RevitModel>> modelsTask = modelClient.GetAll(modelRequest);
             try
             {
-                projectTask.Wait();
-                if (projectTask.IsCompleted && !projectTask.IsCanceled && !projectTask.IsFaulted)
+                modelsTask.Wait();
+                if (modelsTask.IsCompleted && !modelsTask.IsCanceled && !modelsTask.IsFaulted)
                 {
-                    IEnumerable<RevitModel> models = projectTask.Result;
+                    IEnumerable<RevitModel> models = modelsTask.Result;
                     if ( models != null )
                     {
                         foreach ( RevitModel model in models )
